@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace privoto
+{
+    public partial class App : Application
+    {
+    }
+}
