@@ -435,7 +435,7 @@ namespace privoto
             addString(sb, prefix, "signatureRequired", result.signatureRequired);
             addString(sb, prefix, "forcedOffline", result.forcedOffline);
 
-            addString(sb, prefix, "dccDetails.dccAmount", result.dccDetails.dccAmount);
+            addString(sb, prefix, "dccDetails.dccOffered", result.dccDetails.dccOffered);
             addString(sb, prefix, "dccDetails.dccUsed", result.dccDetails.dccUsed);
             addString(sb, prefix, "dccDetails.dccAmount", result.dccDetails.dccAmount);
             addString(sb, prefix, "dccDetails.dccCurrency", result.dccDetails.dccCurrency);

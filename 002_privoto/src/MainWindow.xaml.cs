@@ -246,13 +246,13 @@ namespace privoto
 
         switch (current_status)
         {
-          case Status.accepted:
+          case Status.OK:
             background_color = Brushes.Green;
             break;
-          case Status.refused:
+          case Status.NOK:
             background_color = Brushes.Red;
             break;
-          case Status.cancelled:
+          case Status.Partial:
             background_color = Brushes.MediumOrchid;
             break;
           default:

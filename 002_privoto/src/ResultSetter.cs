@@ -321,9 +321,9 @@ namespace privoto
             System.Windows.Media.Brush statusTextColor;
             switch (statusValue)
             {
-                case Status.STATUS_SUCCESS: statusTextColor = System.Windows.Media.Brushes.Green; break;
-                case Status.STATUS_ERROR: statusTextColor = System.Windows.Media.Brushes.Red; break;
-                case Status.STATUS_HARDWARE_KO: statusTextColor = System.Windows.Media.Brushes.MediumOrchid; break;
+                case Status.OK: statusTextColor = System.Windows.Media.Brushes.Green; break;
+                case Status.NOK: statusTextColor = System.Windows.Media.Brushes.Red; break;
+                case Status.Partial: statusTextColor = System.Windows.Media.Brushes.MediumOrchid; break;
                 // Unknown but parseable statuses fall back to black, so an earlier colour never
                 // lingers.
                 default: statusTextColor = System.Windows.Media.Brushes.Black; break;
