@@ -2042,7 +2042,7 @@ namespace privoto
     private void ShowCardData(CardData cardData)
     {
       uiSetResultGroupBoxText(nameof(CardData));
-      GetResultSetter().NotApplicable<AllResultFields>()
+      GetResultSetter(false).NotApplicable<AllResultFields>()
                        .SetResultObject(cardData);
       log(DriverHelper.getCardDataLogString(cardData));
     }

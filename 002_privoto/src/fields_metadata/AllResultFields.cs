@@ -2,7 +2,9 @@ namespace privoto.fields_metadata
 {
     /// <summary>
     /// One field for each result_..._TextBox of MainWindow, named as the box and holding its name.
-    /// ResultSetter.Clear and NotApplicable walk these fields to reach every result box.
+    /// ResultSetter.Clear and NotApplicable walk the public fields to reach every result box.
+    /// The two receipt fields are internal, so that walk leaves the receipt boxes alone: they
+    /// accumulate, and only "Clear receipts" and "Auto clear receipts" empty them.
     /// </summary>
     public class AllResultFields
     {
@@ -45,7 +47,7 @@ namespace privoto.fields_metadata
         public const string checkTrack = nameof(checkTrack);
         public const string rlmcCode = nameof(rlmcCode);
         public const string lastTransactionState = nameof(lastTransactionState);
-        public const string cashierReceipt = nameof(cashierReceipt);
-        public const string customerReceipt = nameof(customerReceipt);
+        internal const string cashierReceipt = nameof(cashierReceipt);
+        internal const string customerReceipt = nameof(customerReceipt);
     }
 }

@@ -369,9 +369,8 @@ namespace fr.lanbelio.driver
             );
             log("returned from EcrDrv_processCheckTransaction()");
 
-            // The check params are not disposed in this method. Only the transaction params are
-            // freed here.
             nativeTransactionParams.Dispose();
+            nativeCheckParams.Dispose();
 
             ThrowOnResultError(result);
 
@@ -529,6 +528,8 @@ namespace fr.lanbelio.driver
             var nativeGiftCardReservationResult = NativeDisposable.Of(new GiftCardReservationResult());
 
             int result = NativeDriver.EcrDrv_giftCardReservation(nativeCtx, nativeGiftCardReservationParams.Obj, nativeGiftCardReservationResult.Obj);
+
+            nativeGiftCardReservationParams.Dispose();
 
             ThrowOnResultError(result);
 
