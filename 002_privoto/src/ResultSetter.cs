@@ -157,10 +157,15 @@ namespace privoto
                 // another field at any depth shares its settings and its text box.
                 FieldMetadata fieldMetadata = GetFieldMetadata(field.Name);
 
+                // A skipped field is left before its type is looked at, so a skipped class member
+                // is not walked and a skipped unsupported type does not throw.
+                if (fieldMetadata.skip)
+                {
+                    continue;
+                }
+
                 if (fieldType == typeof(string) || fieldType == typeof(string) || fieldType.IsPrimitive || fieldType.IsEnum)
                 {
-                    // A skipped field still has its type checked above, so an unsupported type is
-                    // only a problem for class members, never for skipped leaves.
                     if (!fieldMetadata.skip)
                     {
                         if (fieldMetadata.preProcessors != null)
