@@ -276,8 +276,9 @@ namespace fr.lanbelio.driver
         {
             var nativeTerminalStatus = NativeDisposable.Of(new NativeTerminalStatus());
             int result = NativeDriver.EcrDrv_TestConnection(nativeCtx, nativeTerminalStatus.Obj);
-            // If the call throws, the terminal status buffer is never disposed. It is only
-            // released by ToManagedAndDispose on success.
+            // On an error the terminal status buffer is released here, on success by
+            // ToManagedAndDispose.
+            if (result != 0) nativeTerminalStatus.Dispose();
             ThrowOnResultError(result);
 
             return nativeTerminalStatus.ToManagedAndDispose();
@@ -323,9 +324,10 @@ namespace fr.lanbelio.driver
             );
             log("returned from EcrDrv_ProcessTransaction()");
 
-            // The params are freed before the error check. The result buffer is only disposed when
-            // it is converted on success.
+            // The params are freed before the error check. The result buffer is disposed here on an
+            // error, and when it is converted on success.
             nativeTransactionParams.Dispose();
+            if (result != 0) nativeTransactionResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -371,6 +373,7 @@ namespace fr.lanbelio.driver
 
             nativeTransactionParams.Dispose();
             nativeCheckParams.Dispose();
+            if (result != 0) nativeTransactionResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -389,6 +392,7 @@ namespace fr.lanbelio.driver
         {
             var nativeLastTransactionResult = NativeDisposable.Of(new NativeLastTransactionResult());
             int result = NativeDriver.EcrDrv_getLastTransaction(nativeCtx, nativeLastTransactionResult.Obj);
+            if (result != 0) nativeLastTransactionResult.Dispose();
 
             ThrowOnResultError(result);
             return nativeLastTransactionResult.ToManagedAndDispose();
@@ -411,6 +415,7 @@ namespace fr.lanbelio.driver
             // The native account id string is released before the error check, so it is freed even
             // on failure.
             nativeAccountId.Dispose();
+            if (result != 0) nativeBalanceInquiryResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -431,6 +436,7 @@ namespace fr.lanbelio.driver
         {
             var nativeCardData = NativeDisposable.Of(new NativeCardData());
             var result = NativeDriver.EcrDrv_getCardData(nativeCtx, nativeCardData.Obj);
+            if (result != 0) nativeCardData.Dispose();
 
             ThrowOnResultError(result);
 
@@ -457,6 +463,7 @@ namespace fr.lanbelio.driver
         {
             var nativePinChangeResult = NativeDisposable.Of(new NativePinChangeResult());
             int result = NativeDriver.EcrDrv_pinChange(nativeCtx, nativePinChangeResult.Obj);
+            if (result != 0) nativePinChangeResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -486,6 +493,7 @@ namespace fr.lanbelio.driver
             );
 
             nativeCancellationParams.Dispose();
+            if (result != 0) nativeCancellationResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -500,6 +508,7 @@ namespace fr.lanbelio.driver
             var nativeTerminalActivationResult = NativeDisposable.Of(new NativeTerminalActivationResult());
 
             var result = NativeDriver.EcrDrv_activateTerminal(nativeCtx, timeout, nativeTerminalActivationResult.Obj);
+            if (result != 0) nativeTerminalActivationResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -513,6 +522,7 @@ namespace fr.lanbelio.driver
         {
             var nativeTerminalUpdateResult = NativeDisposable.Of(new NativeTerminalUpdateResult());
             int result = NativeDriver.EcrDrv_updateTerminal(nativeCtx, timeout, nativeTerminalUpdateResult.Obj);
+            if (result != 0) nativeTerminalUpdateResult.Dispose();
 
             ThrowOnResultError(result);
 
@@ -530,6 +540,7 @@ namespace fr.lanbelio.driver
             int result = NativeDriver.EcrDrv_giftCardReservation(nativeCtx, nativeGiftCardReservationParams.Obj, nativeGiftCardReservationResult.Obj);
 
             nativeGiftCardReservationParams.Dispose();
+            if (result != 0) nativeGiftCardReservationResult.Dispose();
 
             ThrowOnResultError(result);
 
