@@ -13,6 +13,8 @@ namespace fr.lanbelio.driver.exception
         /// </summary>
         public override string ToString() { return base.ToString() + " Error number: " + mErrorNumber; }
 
+        public int ErrorNumber { get { return mErrorNumber; } }
+
         private int mErrorNumber;
     }
 }
