@@ -81,7 +81,7 @@ namespace privoto
         allowParallelThreadsCb = _allowParallelThreads;
         doWorkEventHandler = _doWorkEventHandler;
         runWorkerCompletedEventHandler = _runWorkerCompletedEventHandler;
-        backgroundWorker = createdBackgroundWorker();
+        backgroundWorker = createBackgroundWorker();
       }
 
       /// <summary>
@@ -122,7 +122,7 @@ namespace privoto
         return allowParallelThreadsCb();
       }
 
-      private BackgroundWorker createdBackgroundWorker()
+      private BackgroundWorker createBackgroundWorker()
       {
         BackgroundWorker bw = new BackgroundWorker();
         bw.DoWork += doWorkEventHandler;
@@ -139,7 +139,7 @@ namespace privoto
       private BackgroundWorker getBackgroundWorker()
       {
         if (allowParallelThreadsCb())
-          return createdBackgroundWorker();
+          return createBackgroundWorker();
 
         return backgroundWorker;
       }
@@ -229,10 +229,10 @@ namespace privoto
     {
       string current_text = ((TextBox)sender).Text;
 
-      Brush background_color;
+      Brush foreground_color;
       if (current_text == DriverHelper.notApplicableTextMarker || current_text == "")
       {
-        background_color = Brushes.Black;
+        foreground_color = Brushes.Black;
       }
       else
       {
@@ -247,22 +247,21 @@ namespace privoto
         switch (current_status)
         {
           case Status.OK:
-            background_color = Brushes.Green;
+            foreground_color = Brushes.Green;
             break;
           case Status.NOK:
-            background_color = Brushes.Red;
+            foreground_color = Brushes.Red;
             break;
           case Status.Partial:
-            background_color = Brushes.MediumOrchid;
+            foreground_color = Brushes.MediumOrchid;
             break;
           default:
-            background_color = Brushes.Black;
+            foreground_color = Brushes.Black;
             break;
         }
       }
 
-      // The colour goes to Foreground despite the variable name.
-      result_status_TextBox.Foreground = background_color;
+      result_status_TextBox.Foreground = foreground_color;
     }
 
     /// <summary>
@@ -292,7 +291,7 @@ namespace privoto
       // driver needs to be explicitely disposed.
       try
       {
-        ((IDisposable)driver).Dispose();
+        driver.Dispose();
       }
       catch (Exception e0)
       {
@@ -653,10 +652,10 @@ namespace privoto
     {
       // graphical result value setter
       ResultSetter resultSetter = ResultSetter.Of(this, "result_")
-        .WithPreProcessor(AllResultFields.cashierReceipt.ToString(), ResultSetter.PreReceiptManipulator.Of(this))
-        .WithPostProcessor(AllResultFields.cashierReceipt.ToString(), ResultSetter.PostScrollToEnd)
-        .WithPreProcessor(AllResultFields.customerReceipt.ToString(), ResultSetter.PreReceiptManipulator.Of(this))
-        .WithPostProcessor(AllResultFields.customerReceipt.ToString(), ResultSetter.PostScrollToEnd)
+        .WithPreProcessor(AllResultFields.cashierReceipt, ResultSetter.PreReceiptManipulator.Of(this))
+        .WithPostProcessor(AllResultFields.cashierReceipt, ResultSetter.PostScrollToEnd)
+        .WithPreProcessor(AllResultFields.customerReceipt, ResultSetter.PreReceiptManipulator.Of(this))
+        .WithPostProcessor(AllResultFields.customerReceipt, ResultSetter.PostScrollToEnd)
         .WithPostProcessor("Status", ResultSetter.PostStatusManipulator)
         .WithInitializedClassMembers(nameof(LastTransactionResult.transactionResult))
         .WithInitializedClassMembers(nameof(LastTransactionResult.cancellationResult))
@@ -1799,41 +1798,40 @@ namespace privoto
     {
       button.IsEnabled = (forceEnabled || enabled);
 
-      Brush background_color;
-
-      if (enabled)
-      {
-        background_color =
-          (Brush)new BrushConverter().ConvertFromString("#000000"); // black color
-      }
-      else if (forceEnabled)
-      {
-        background_color =
-          (Brush)new BrushConverter().ConvertFromString("#808080"); // gray color
-      }
-      else
-      {
-        background_color =
-          (Brush)new BrushConverter().ConvertFromString("#838383"); // lighter gray color
-      }
-
       Brush foreground_color;
 
       if (enabled)
       {
         foreground_color =
-          (Brush)new BrushConverter().ConvertFromString("#DDDDDD"); // white color
+          (Brush)new BrushConverter().ConvertFromString("#000000"); // black color
+      }
+      else if (forceEnabled)
+      {
+        foreground_color =
+          (Brush)new BrushConverter().ConvertFromString("#808080"); // gray color
       }
       else
       {
         foreground_color =
+          (Brush)new BrushConverter().ConvertFromString("#838383"); // lighter gray color
+      }
+
+      Brush background_color;
+
+      if (enabled)
+      {
+        background_color =
+          (Brush)new BrushConverter().ConvertFromString("#DDDDDD"); // white color
+      }
+      else
+      {
+        background_color =
           (Brush)new BrushConverter().ConvertFromString("#DDDDDD"); // white color
       }
 
-      // The colour held in foreground_color goes to Background and background_color goes to
-      // Foreground. The text colour is the part that changes with the state.
-      button.Background = foreground_color;
-      button.Foreground = background_color;
+      // The text colour is the part that changes with the state.
+      button.Background = background_color;
+      button.Foreground = foreground_color;
     }
 
     private void LockUi(UiDriverState state)
@@ -1977,7 +1975,7 @@ namespace privoto
     {
       PoiConfiguration poiConfiguration = new PoiConfiguration();
       poiConfiguration.address = getNullableStringFromTextBox(addressTextBox);
-      poiConfiguration.maxMessageSize = getIntEditBox(maxMessageSizeTextBox); ;
+      poiConfiguration.maxMessageSize = getIntEditBox(maxMessageSizeTextBox);
       poiConfiguration.tc1 = getIntEditBox(tc1TextBox);
       poiConfiguration.tc2 = getIntEditBox(tc2TextBox);
       return poiConfiguration;
@@ -1989,7 +1987,7 @@ namespace privoto
       transactionParams.type = getTransactionTypeComboBox();
       transactionParams.mode = getTransactionModeComboBox();
       transactionParams.amount = getLongEditBox(amountTextBox);
-      transactionParams.amountTip = getLongEditBox(amountTipTextBox); ;
+      transactionParams.amountTip = getLongEditBox(amountTipTextBox);
       transactionParams.amountCashback = getLongEditBox(amountCashbackTextBox);
       transactionParams.ecrTransactionId = getNullableStringFromTextBox(ecrTransactionIdTextBox);
       transactionParams.transactionReference = getNullableStringFromTextBox(transactionReferenceTextBox);
@@ -2146,7 +2144,7 @@ namespace privoto
       GetResultSetter(false)
          .NotApplicable<AllResultFields>()
          .SetOrClearResultObject(intermediateTransactionResult.transactionParams)
-         .SetOrClearResultObject((intermediateTransactionResult.cardData as CardData));
+         .SetOrClearResultObject(intermediateTransactionResult.cardData);
     }
 
     private void showTerminalActivationResultInLogs(TerminalActivationResult terminalActivationResult)

@@ -164,7 +164,7 @@ namespace privoto
                     continue;
                 }
 
-                if (fieldType == typeof(string) || fieldType == typeof(string) || fieldType.IsPrimitive || fieldType.IsEnum)
+                if (fieldType == typeof(string) || fieldType.IsPrimitive || fieldType.IsEnum)
                 {
                     if (!fieldMetadata.skip)
                     {
@@ -221,9 +221,8 @@ namespace privoto
         /// </summary>
         public ResultSetter SetOrClearResultObject<T>(T resultObject) where T : new()
         {
-            // The cast allows a null check on an unconstrained T. For a value type T this is never
-            // true.
-            if (((object) resultObject) == null)
+            // For a value type T this is never true.
+            if (resultObject == null)
             {
                 Clear<T>();
             }
