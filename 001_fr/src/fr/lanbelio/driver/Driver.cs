@@ -301,9 +301,6 @@ namespace fr.lanbelio.driver
             ITransactionHandler transactionHandler
         )
         {
-            // The value -1 is always overwritten by the native call below.
-            int result = -1;
-
             var nativeTransactionResult = NativeDisposable.Of(new NativeTransactionResult());
             var nativeTransactionParams = NativeDisposable.Of(transactionParams);
             // The handler struct only carries the static callback delegates. The managed
@@ -315,7 +312,7 @@ namespace fr.lanbelio.driver
             nativeTransactionHandler.onDualProcessingDelegate = g_onDualProcessingDelegate;
 
             log("calling EcrDrv_ProcessTransaction()");
-            result = NativeDriver.EcrDrv_ProcessTransaction(
+            int result = NativeDriver.EcrDrv_ProcessTransaction(
                 nativeCtx,
                 nativeTransactionParams.Obj,
                 nativeTransactionHandler,
