@@ -166,26 +166,23 @@ namespace privoto
 
                 if (fieldType == typeof(string) || fieldType.IsPrimitive || fieldType.IsEnum)
                 {
-                    if (!fieldMetadata.skip)
+                    if (fieldMetadata.preProcessors != null)
                     {
-                        if (fieldMetadata.preProcessors != null)
+                        foreach (Action<object, FieldInfo, FieldMetadata> preProcessor in fieldMetadata.preProcessors)
                         {
-                            foreach (Action<object, FieldInfo, FieldMetadata> preProcessor in fieldMetadata.preProcessors)
-                            {
-                                preProcessor(resultObject, field, fieldMetadata);
-                            }
+                            preProcessor(resultObject, field, fieldMetadata);
                         }
+                    }
 
-                        // Pre-processors run before the main action, so one can switch on append,
-                        // and its appended text lands in front of the value.
-                        mainProcessor(resultObject, field, fieldMetadata);
+                    // Pre-processors run before the main action, so one can switch on append,
+                    // and its appended text lands in front of the value.
+                    mainProcessor(resultObject, field, fieldMetadata);
 
-                        if (fieldMetadata.postProcessors != null)
+                    if (fieldMetadata.postProcessors != null)
+                    {
+                        foreach (Action<object, FieldInfo, FieldMetadata> postProcessor in fieldMetadata.postProcessors)
                         {
-                            foreach (Action<object, FieldInfo, FieldMetadata> postProcessor in fieldMetadata.postProcessors)
-                            {
-                                postProcessor(resultObject, field, fieldMetadata);
-                            }
+                            postProcessor(resultObject, field, fieldMetadata);
                         }
                     }
                 }
